@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+
+namespace CalveRen.Gif
+{
+    public class NFSeGifSerializer
+    {
+        private const string defaultNamespace = "http://ws.pc.gif.com.br/";
+
+        public string Serialize<T>(T value)
+        {
+            var ns = new XmlSerializerNamespaces();
+            var serializer = new XmlSerializer(typeof(T), defaultNamespace);
+            var settings = new XmlWriterSettings
+            {
+                CheckCharacters = true,
+                Encoding = Encoding.UTF8,
+                Indent = false,
+                OmitXmlDeclaration = true,
+            };
+            var stream = new StringWriter();
+            var writer = XmlWriter.Create(stream, settings);
+            serializer.Serialize(writer, value, ns);
+            return stream.ToString();
+        }
+
+        public string Serialize<T>(T value, bool isIncluirNamespace)
+        {
+            var ns = new XmlSerializerNamespaces();
+            var serializer = new XmlSerializer(typeof(T), defaultNamespace);
+            var settings = new XmlWriterSettings
+            {
+                CheckCharacters = true,
+                Encoding = Encoding.UTF8,
+                Indent = false,
+                OmitXmlDeclaration = true,
+                NamespaceHandling = NamespaceHandling.OmitDuplicates
+            };
+            var stream = new StringWriter();
+            var writer = XmlWriter.Create(stream, settings);
+            serializer.Serialize(writer, value, ns);
+
+            var XML = stream.ToString();
+
+            if (!isIncluirNamespace)
+                XML = XML.Replace(@" xmlns=""http://ws.pc.gif.com.br/""", "");
+
+            return XML;
+        }
+
+        public T Deserialize<T>(string value)
+        {
+            value = value.Replace("&lt;?xml version=\"1.0\" encoding=\"UTF-8\"?&gt;", "");
+            value = value.Replace("&lt;", "<").Replace("&gt;", ">");
+            var doc = XDocument.Parse(value);
+
+            string ns = defaultNamespace;
+
+            var root = doc.Root.Descendants().FirstOrDefault(d => d.Name.LocalName.Equals(typeof(T).Name));
+            
+            doc.Root.Descendants().FirstOrDefault(d => d.Name.LocalName.Equals("Signature"))?.Remove();
+
+            XmlRootAttribute root_attribute = new XmlRootAttribute
+            {
+                ElementName = typeof(T).Name,
+                Namespace = ns,
+                IsNullable = true
+            };
+
+            var serializer = new XmlSerializer(typeof(T), root_attribute);
+            var xmlreader = root.CreateReader();
+            T returned = (T)serializer.Deserialize(xmlreader);
+            return returned;
+        }
+    }
+}
