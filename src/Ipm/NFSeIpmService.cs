@@ -28,7 +28,7 @@ namespace CalveRen.Ipm
             writer.Close();
 
             var httpClient = new NFSeIpmRestClient(empresa.UrlWebServiceNFSe);
-            MultipartFormDataContent multipartContent = new MultipartFormDataContent();
+            using MultipartFormDataContent multipartContent = new MultipartFormDataContent();
             multipartContent.Add(new StringContent(empresa.CnpjCpf.DesformataCnpjCpf()), "login");
             multipartContent.Add(new StringContent(empresa.SenhaWebServiceNFSe), "senha");
             multipartContent.Add(new StringContent(empresa.EnderecoDaSede.CodigoTomDoMunicipio), "cidade");
@@ -81,7 +81,7 @@ namespace CalveRen.Ipm
             writer.Close();
 
             var httpClient = new NFSeIpmRestClient(empresa.UrlWebServiceNFSe);
-            MultipartFormDataContent multipartContent = new MultipartFormDataContent();
+            using MultipartFormDataContent multipartContent = new MultipartFormDataContent();
             multipartContent.Add(new StringContent(empresa.CnpjCpf.DesformataCnpjCpf()), "login");
             multipartContent.Add(new StringContent(empresa.SenhaWebServiceNFSe), "senha");
             multipartContent.Add(new StringContent(empresa.EnderecoDaSede.CodigoTomDoMunicipio), "cidade");

@@ -1,5 +1,5 @@
 using DataTransfer.DTO;
-using NFSeIpmCancelamento;
+using static CalveRen.Ipm.NFSeIpmCancelamento;
 using Infra.TypeExtension;
 
 namespace CalveRen.Ipm
@@ -19,7 +19,7 @@ namespace CalveRen.Ipm
                 prestador = new prestador
                 {
                     cidade = empresa.EnderecoDaSede.CodigoTomDoMunicipio.ToInt(),
-                    cpfcnpj = empresa.CnpjApenasNumeros.ToLong()
+                    cpfcnpj = empresa.CnpjApenasNumeros
                 }
             };
 

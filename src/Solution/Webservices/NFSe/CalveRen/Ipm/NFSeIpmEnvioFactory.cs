@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using DataTransfer.DTO;
 using Infra.TypeExtension;
-using NFSeIpmEnvio;
+using static CalveRen.Ipm.NFSeIpmEnvio;
 
 namespace CalveRen.Ipm
 {
@@ -41,7 +41,7 @@ namespace CalveRen.Ipm
                 prestador = new Prestador
                 {
                     cidade = empresa.EnderecoDaSede.CodigoTomDoMunicipio.ToInt(),
-                    cpfcnpj = empresa.CnpjApenasNumeros.ToLong()
+                    cpfcnpj = empresa.CnpjApenasNumeros
                 },
                 tomador = new Tomador
                 {
@@ -49,7 +49,7 @@ namespace CalveRen.Ipm
                     cep = nota.CepDoCliente.RemoveNonNumericChars(),
                     cidade = nota.CodigoTomDoMunicipioDoCliente.ToInt(),
                     complemento = nota.ComplementoDoEnderecoDoCliente,
-                    cpfcnpj = nota.CnpjDoClienteApenasNumeros.ToLong(),
+                    cpfcnpj = nota.CnpjDoClienteApenasNumeros,
                     endereco_informado = "1",
                     ie = nota.InscricaoEstadualDoCliente,
                     logradouro = nota.EnderecoDoCliente.Truncate(70),
