@@ -1,5 +1,5 @@
 using DataTransfer.DTO;
-using Presentation.Infra.Security;
+using Infra.Security;
 using System;
 using System.Linq;
 using System.Collections.Generic;

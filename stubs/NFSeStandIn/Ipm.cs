@@ -57,7 +57,7 @@ namespace NFSeStandIn
                     return Retorno("00110 - Nome ou razão social do tomador não informado");
 
                 var nova = new Nota { Numero = notas.Count + 1, Data = DateTime.Now };
-                nova.CodigoVerificador = $"{(cnpj + nova.Numero).GetHashCode() & 0x7FFFFFFF:X8}";
+                nova.CodigoVerificador = StandIn.CodigoDeVerificacao(cnpj, nova.Numero, nova.Data);
                 notas.Add(nova);
                 return Sucesso(request, cnpj, nova);
             }

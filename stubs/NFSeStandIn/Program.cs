@@ -4,10 +4,15 @@
 // file per service. Run it alone with
 //   dotnet run --project stubs/NFSeStandIn --urls http://127.0.0.1:5080
 // or start it in-process with NFSeStandIn.StandIn.Start().
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using System.Linq;
 
 NFSeStandIn.StandIn.Build(args).Run();
 
@@ -21,6 +26,7 @@ namespace NFSeStandIn
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             Ipm.Map(app);
+            Curitiba.Map(app);
             return app;
         }
 
@@ -30,6 +36,39 @@ namespace NFSeStandIn
             var app = Build(new[] { "--urls", "http://127.0.0.1:0" });
             app.Start();
             return app.Urls.First();
+        }
+
+        private static readonly XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+
+        // A SOAP endpoint: the first element of the body names the operation; the answer is put in a new envelope.
+        public static void MapSoap(WebApplication app, string caminho, Func<XElement, XElement> responde)
+        {
+            app.MapPost(caminho, async (HttpRequest request) =>
+            {
+                var envelope = await XDocument.LoadAsync(request.Body, LoadOptions.None, default);
+                var operacao = envelope.Root.Elemento("Body").Elements().First();
+                var resposta = new XElement(soap + "Envelope", new XElement(soap + "Body", responde(operacao)));
+                return Results.Content(resposta.ToString(SaveOptions.DisableFormatting), "text/xml; charset=utf-8");
+            });
+        }
+
+        // A verification code computed from the invoice's data.
+        public static string CodigoDeVerificacao(params object[] dados)
+        {
+            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(string.Join("|", dados)))).Substring(0, 8);
+        }
+
+        // The element reached through the children of these local names, or null.
+        public static XElement Elemento(this XElement elemento, params string[] caminho)
+        {
+            foreach (var nome in caminho)
+                elemento = elemento?.Elements().FirstOrDefault(e => e.Name.LocalName == nome);
+            return elemento;
+        }
+
+        public static string Valor(this XElement elemento, params string[] caminho)
+        {
+            return elemento.Elemento(caminho)?.Value;
         }
     }
 }

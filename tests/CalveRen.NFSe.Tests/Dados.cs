@@ -1,13 +1,37 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using DataTransfer.DTO;
+using Presentation.Infra.Context;
 
 namespace CalveRen.NFSe.Tests
 {
-    // The stand-in, started once for all tests, and the data the enterprise program would load.
+    // The stand-in, started once for all tests, the settings pointed at it, a certificate,
+    // and the data the enterprise program would load.
     public static class Dados
     {
-        public static readonly string UrlDoStandIn = NFSeStandIn.StandIn.Start();
+        public static readonly string UrlDoStandIn = IniciaStandIn();
+        public static readonly string NumeroDoCertificado = CriaCertificado();
+
+        private static string IniciaStandIn()
+        {
+            var url = NFSeStandIn.StandIn.Start();
+            Context.UrlNFSeCuritiba = url + "/curitiba";
+            return url;
+        }
+
+        // A self-signed certificate in the current user's "My" store, where the services look for it.
+        private static string CriaCertificado()
+        {
+            using var rsa = RSA.Create(2048);
+            var pedido = new CertificateRequest("CN=CalveRen Testes NFS-e", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using var certificado = pedido.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+            using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificado);
+            return certificado.SerialNumber;
+        }
 
         private static int cnpjs;
 
@@ -24,6 +48,7 @@ namespace CalveRen.NFSe.Tests
                 Email = "nfse@calveren.com.br",
                 Telefone = "(41) 3333-4444",
                 SenhaWebServiceNFSe = "senha",
+                NumeroCertificadoNFSe = NumeroDoCertificado,
                 UrlWebServiceNFSe = UrlDoStandIn + caminho,
                 EnderecoDaSede = new EnderecoDTO
                 {

@@ -5,5 +5,7 @@ namespace Presentation.Infra.Context
     public static class Context
     {
         public static TimeSpan TimeOut { get; set; } = TimeSpan.FromSeconds(60);
+
+        public static string UrlNFSeCuritiba { get; set; } = "https://isscuritiba.curitiba.pr.gov.br/Iss.NfseWebService/nfsews.asmx";
     }
 }
