@@ -2,6 +2,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using Presentation.Infra.Context;
+using WebserviceClients.NFSeAlmiranteTamandare;
 using WebserviceClients.NFSeCuritiba;
 
 namespace WebserviceClients
@@ -11,6 +12,13 @@ namespace WebserviceClients
         public static NFSeCuritibaClient GetNFSeCuritiba(X509Certificate2 certificado)
         {
             var client = new NFSeCuritibaClient(binding(Context.UrlNFSeCuritiba), new EndpointAddress(Context.UrlNFSeCuritiba));
+            client.ClientCredentials.ClientCertificate.Certificate = certificado;
+            return client;
+        }
+
+        public static NFSeAlmiranteTamandareClient GetNFSeAlmiranteTamandare(X509Certificate2 certificado)
+        {
+            var client = new NFSeAlmiranteTamandareClient(binding(Context.UrlNFSeAlmiranteTamandare), new EndpointAddress(Context.UrlNFSeAlmiranteTamandare));
             client.ClientCredentials.ClientCertificate.Certificate = certificado;
             return client;
         }

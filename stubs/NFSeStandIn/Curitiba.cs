@@ -32,7 +32,7 @@ namespace NFSeStandIn
 
         public static void Map(WebApplication app)
         {
-            StandIn.MapSoap(app, "/curitiba", operacao =>
+            StandIn.MapSoap(app, "/curitiba", (operacao, request) =>
             {
                 var nome = operacao.Name.LocalName;
                 lock (lotes)

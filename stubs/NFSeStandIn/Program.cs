@@ -7,7 +7,10 @@
 using System;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Collections.Generic;
+using System.Security.Cryptography.Xml;
 using System.Text;
+using System.Xml;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -27,6 +30,7 @@ namespace NFSeStandIn
             var app = builder.Build();
             Ipm.Map(app);
             Curitiba.Map(app);
+            Betha.Map(app);
             return app;
         }
 
@@ -41,15 +45,32 @@ namespace NFSeStandIn
         private static readonly XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
 
         // A SOAP endpoint: the first element of the body names the operation; the answer is put in a new envelope.
-        public static void MapSoap(WebApplication app, string caminho, Func<XElement, XElement> responde)
+        public static void MapSoap(WebApplication app, string caminho, Func<XElement, HttpRequest, XElement> responde)
         {
             app.MapPost(caminho, async (HttpRequest request) =>
             {
                 var envelope = await XDocument.LoadAsync(request.Body, LoadOptions.None, default);
                 var operacao = envelope.Root.Elemento("Body").Elements().First();
-                var resposta = new XElement(soap + "Envelope", new XElement(soap + "Body", responde(operacao)));
+                var resposta = new XElement(soap + "Envelope", new XElement(soap + "Body", responde(operacao, request)));
                 return Results.Content(resposta.ToString(SaveOptions.DisableFormatting), "text/xml; charset=utf-8");
             });
+        }
+
+        // The Ids (or "" for the whole document) referred to by the signatures that check.
+        public static HashSet<string> IdsAssinados(string xml)
+        {
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml(xml);
+            var ids = new HashSet<string>();
+            foreach (XmlElement assinatura in doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl))
+            {
+                var signedXml = new SignedXml(doc);
+                signedXml.LoadXml(assinatura);
+                if (signedXml.CheckSignature())
+                    foreach (Reference referencia in signedXml.SignedInfo.References)
+                        ids.Add(referencia.Uri.TrimStart('#'));
+            }
+            return ids;
         }
 
         // A verification code computed from the invoice's data.

@@ -18,6 +18,7 @@ namespace CalveRen.NFSe.Tests
         {
             var url = NFSeStandIn.StandIn.Start();
             Context.UrlNFSeCuritiba = url + "/curitiba";
+            Context.UrlNFSeAlmiranteTamandare = url + "/betha";
             return url;
         }
 
