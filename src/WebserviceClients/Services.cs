@@ -3,6 +3,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using Presentation.Infra.Context;
 using WebserviceClients.NFSeAlmiranteTamandare;
+using WebserviceClients.NFSeContenda;
 using WebserviceClients.NFSeCuritiba;
 
 namespace WebserviceClients
@@ -19,6 +20,13 @@ namespace WebserviceClients
         public static NFSeAlmiranteTamandareClient GetNFSeAlmiranteTamandare(X509Certificate2 certificado)
         {
             var client = new NFSeAlmiranteTamandareClient(binding(Context.UrlNFSeAlmiranteTamandare), new EndpointAddress(Context.UrlNFSeAlmiranteTamandare));
+            client.ClientCredentials.ClientCertificate.Certificate = certificado;
+            return client;
+        }
+
+        public static NFSeContendaClient GetNFSeContenda(X509Certificate2 certificado)
+        {
+            var client = new NFSeContendaClient(binding(Context.UrlNFSeContenda), new EndpointAddress(Context.UrlNFSeContenda));
             client.ClientCredentials.ClientCertificate.Certificate = certificado;
             return client;
         }

@@ -31,6 +31,7 @@ namespace NFSeStandIn
             Ipm.Map(app);
             Curitiba.Map(app);
             Betha.Map(app);
+            Elotech.Map(app);
             return app;
         }
 

@@ -19,6 +19,7 @@ namespace CalveRen.NFSe.Tests
             var url = NFSeStandIn.StandIn.Start();
             Context.UrlNFSeCuritiba = url + "/curitiba";
             Context.UrlNFSeAlmiranteTamandare = url + "/betha";
+            Context.UrlNFSeContenda = url + "/elotech";
             return url;
         }
 
