@@ -32,6 +32,7 @@ namespace NFSeStandIn
             Curitiba.Map(app);
             Betha.Map(app);
             Elotech.Map(app);
+            Gif.Map(app);
             return app;
         }
 
@@ -52,8 +53,17 @@ namespace NFSeStandIn
             {
                 var envelope = await XDocument.LoadAsync(request.Body, LoadOptions.None, default);
                 var operacao = envelope.Root.Elemento("Body").Elements().First();
-                var resposta = new XElement(soap + "Envelope", new XElement(soap + "Body", responde(operacao, request)));
-                return Results.Content(resposta.ToString(SaveOptions.DisableFormatting), "text/xml; charset=utf-8");
+                try
+                {
+                    var resposta = new XElement(soap + "Envelope", new XElement(soap + "Body", responde(operacao, request)));
+                    return Results.Content(resposta.ToString(SaveOptions.DisableFormatting), "text/xml; charset=utf-8");
+                }
+                catch (Exception e)
+                {
+                    var falha = new XElement(soap + "Envelope", new XElement(soap + "Body",
+                        new XElement(soap + "Fault", new XElement("faultcode", "soap:Client"), new XElement("faultstring", e.Message))));
+                    return Results.Content(falha.ToString(SaveOptions.DisableFormatting), "text/xml; charset=utf-8", null, 500);
+                }
             });
         }
 
@@ -72,6 +82,33 @@ namespace NFSeStandIn
                         ids.Add(referencia.Uri.TrimStart('#'));
             }
             return ids;
+        }
+
+        // A one-page PDF with these lines of text.
+        public static byte[] Pdf(params string[] linhas)
+        {
+            var texto = "BT /F1 11 Tf 50 800 Td 16 TL " + string.Concat(linhas.Select(l => "(" + l.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") '")) + " ET";
+            var objetos = new[]
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
+                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
+                "<< /Length " + Encoding.Latin1.GetByteCount(texto) + " >>\nstream\n" + texto + "\nendstream"
+            };
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var posicoes = new List<int>();
+            for (var i = 0; i < objetos.Length; i++)
+            {
+                posicoes.Add(Encoding.Latin1.GetByteCount(pdf.ToString()));
+                pdf.Append(i + 1).Append(" 0 obj\n").Append(objetos[i]).Append("\nendobj\n");
+            }
+            var xref = Encoding.Latin1.GetByteCount(pdf.ToString());
+            pdf.Append("xref\n0 ").Append(objetos.Length + 1).Append("\n0000000000 65535 f \n");
+            foreach (var posicao in posicoes)
+                pdf.Append(posicao.ToString("D10")).Append(" 00000 n \n");
+            pdf.Append("trailer\n<< /Size ").Append(objetos.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
+            return Encoding.Latin1.GetBytes(pdf.ToString());
         }
 
         // A verification code computed from the invoice's data.
