@@ -9,6 +9,7 @@ using Infra.Service;
 using Infra.Security;
 using Infra.TypeExtension;
 using Newtonsoft.Json;
+using Presentation.Infra.Context;
 using System;
 using System.Net;
 using System.Net.Http;
@@ -84,8 +85,8 @@ namespace CalveRen.Nacional.Service
             };
             HttpClient client = new HttpClient(handler);
 
-            var urlLogin = empresa.IsAmbienteDeProducaoNFSe ? "https://www.nfse.gov.br/EmissorNacional/Certificado" 
-                                                            : "https://www.producaorestrita.nfse.gov.br/EmissorNacional/Certificado";
+            var urlLogin = empresa.IsAmbienteDeProducaoNFSe ? Context.UrlEmissorNacional + "Certificado" 
+                                                            : Context.UrlEmissorNacionalHomologacao + "Certificado";
             var isLoginSucessfull = false;
             Task.WaitAll(Task.Run(async () => 
             {
@@ -94,8 +95,8 @@ namespace CalveRen.Nacional.Service
             if (!isLoginSucessfull)
                 throw new Exception("Falha no login!");
 
-            var urlDownload = empresa.IsAmbienteDeProducaoNFSe ? "https://www.nfse.gov.br/EmissorNacional/Notas/Download/DANFSe/" + chaveDeAcesso 
-                                                               : "https://www.producaorestrita.nfse.gov.br/EmissorNacional/Notas/Download/DANFSe/" + chaveDeAcesso;
+            var urlDownload = empresa.IsAmbienteDeProducaoNFSe ? Context.UrlEmissorNacional + "Notas/Download/DANFSe/" + chaveDeAcesso 
+                                                               : Context.UrlEmissorNacionalHomologacao + "Notas/Download/DANFSe/" + chaveDeAcesso;
             byte[] downloadedBytes = null;
             Task.WaitAll(Task.Run(async () =>
             {

@@ -174,7 +174,7 @@ namespace CalveRen.Nacional.Service
 
             var client = new HttpClient(handler)
             {
-                BaseAddress = new Uri(ambiente == "Homologação" ? "https://sefin.producaorestrita.nfse.gov.br/SefinNacional/" : "https://sefin.nfse.gov.br/sefinnacional/"),
+                BaseAddress = new Uri(ambiente == "Homologação" ? Context.UrlSefinNacionalHomologacao : Context.UrlSefinNacional),
                 Timeout = Context.TimeOut
             };
             return client;

@@ -33,6 +33,7 @@ namespace NFSeStandIn
             Betha.Map(app);
             Elotech.Map(app);
             Gif.Map(app);
+            Nacional.Map(app);
             return app;
         }
 

@@ -20,6 +20,8 @@ namespace CalveRen.NFSe.Tests
             Context.UrlNFSeCuritiba = url + "/curitiba";
             Context.UrlNFSeAlmiranteTamandare = url + "/betha";
             Context.UrlNFSeContenda = url + "/elotech";
+            Context.UrlSefinNacional = Context.UrlSefinNacionalHomologacao = url + "/sefin/";
+            Context.UrlEmissorNacional = Context.UrlEmissorNacionalHomologacao = url + "/EmissorNacional/";
             return url;
         }
 
