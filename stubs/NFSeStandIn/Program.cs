@@ -5,9 +5,9 @@
 //   dotnet run --project stubs/NFSeStandIn --urls http://127.0.0.1:5080
 // or start it in-process with NFSeStandIn.StandIn.Start().
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Collections.Generic;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml;

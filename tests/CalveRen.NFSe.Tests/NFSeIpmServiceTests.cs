@@ -22,8 +22,9 @@ namespace CalveRen.NFSe.Tests
             Assert.False(string.IsNullOrEmpty(nota.CodigoDeVerificacao));
             Assert.Contains("numero=1&cod=" + nota.CodigoDeVerificacao, nota.LinkNFSe);
 
-            NFSeIpmService.EnviaNFSe(empresa, Dados.Lote(empresa, 2, 11));
-            Assert.Equal(1, nota.NumeroDaNota);
+            var seguinte = Dados.Lote(empresa, 2, 11);
+            NFSeIpmService.EnviaNFSe(empresa, seguinte);
+            Assert.Equal(2, seguinte.Notas[0].NumeroDaNota);
         }
 
         [Fact]
