@@ -101,7 +101,7 @@ namespace NFSeStandIn
 
             var numero = notas.Count + 1;
             var agora = DateTime.Now;
-            var chave = inf.Valor("cLocEmi") + "2" + id.Substring(10, 15) + numero.ToString("D13") + agora.ToString("yyMM") + StandIn.CodigoDeVerificacao(id).Select(c => (char)('0' + c % 10)).Aggregate("", (s, c) => s + c).PadLeft(9, '0');
+            var chave = inf.Valor("cLocEmi") + "2" + id.Substring(10, 15) + numero.ToString("D13") + agora.ToString("yyMM") + string.Concat(StandIn.CodigoDeVerificacao(id).Select(c => c % 10)).PadLeft(9, '0');
             chave += DigitoModulo11(chave);
             var nfse = new XElement(ns + "NFSe", new XAttribute("versao", "1.00"),
                 new XElement(ns + "infNFSe", new XAttribute("Id", "NFS" + chave), new XElement(ns + "nNFSe", numero), new XElement(ns + "dhProc", agora.ToString("yyyy-MM-ddTHH:mm:sszzz")), dps));
@@ -111,7 +111,8 @@ namespace NFSeStandIn
 
         private static IResult RegistraEvento(string chave, string xml)
         {
-            var inf = XDocument.Parse(xml).Root.Elemento("infPedReg");
+            var pedido = XDocument.Parse(xml).Root;
+            var inf = pedido.Elemento("infPedReg");
             var id = (string)inf?.Attribute("Id");
             IResult recusa(int status, string codigo, string descricao) =>
                 Results.Json(new { tipoAmbiente = 2, versaoAplicativo, dataHoraProcessamento = DateTime.Now, erro = new[] { Erro(codigo, descricao, id) } }, statusCode: status);
@@ -128,7 +129,7 @@ namespace NFSeStandIn
             nota.Cancelada = true;
             var evento = new XElement(ns + "evento", new XAttribute("versao", "1.00"),
                 new XElement(ns + "infEvento", new XAttribute("Id", "EVT" + chave + "101101" + inf.Valor("nPedRegEvento")),
-                    new XElement(ns + "nSeqEvento", 1), new XElement(ns + "dhProc", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz")), XDocument.Parse(xml).Root));
+                    new XElement(ns + "nSeqEvento", 1), new XElement(ns + "dhProc", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz")), pedido));
             return Results.Json(new { tipoAmbiente = 2, versaoAplicativo, dataHoraProcessamento = DateTime.Now, eventoXmlGZipB64 = Comprime(evento.ToString(SaveOptions.DisableFormatting)) }, statusCode: 201);
         }
 
