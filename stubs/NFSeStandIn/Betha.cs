@@ -111,7 +111,7 @@ namespace NFSeStandIn
 
         private static XElement Mensagens(string codigo, string mensagem, string correcao)
         {
-            return X("ListaMensagemRetorno", X("MensagemRetorno", X("Codigo", codigo), X("Mensagem", mensagem), X("Correcao", correcao)));
+            return StandIn.ListaMensagemRetorno(ns, new[] { codigo, mensagem, correcao });
         }
 
         private static XElement X(string nome, params object[] conteudo)

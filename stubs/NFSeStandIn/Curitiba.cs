@@ -97,7 +97,7 @@ namespace NFSeStandIn
 
         private static XElement Erros(params string[][] erros)
         {
-            return X("ListaMensagemRetorno", erros.Select(e => X("MensagemRetorno", X("Codigo", e[0]), X("Mensagem", e[1]), X("Correcao", e[2]))));
+            return StandIn.ListaMensagemRetorno(ns, erros);
         }
 
         private static XElement X(string nome, params object[] conteudo)

@@ -43,7 +43,7 @@ namespace NFSeStandIn
         {
             XElement X(string nome, params object[] conteudo) => new XElement(pedido.Name.Namespace + nome, conteudo);
             XElement Mensagem(string codigo, string mensagem, string correcao) =>
-                X("ListaMensagemRetorno", X("MensagemRetorno", X("Codigo", codigo), X("Mensagem", mensagem), X("Correcao", correcao)));
+                StandIn.ListaMensagemRetorno(pedido.Name.Namespace, new[] { codigo, mensagem, correcao });
 
             var cnpj = pedido.Valor("IdentificacaoRequerente", "CpfCnpj", "Cnpj");
             if (string.IsNullOrEmpty(pedido.Valor("IdentificacaoRequerente", "Senha")))

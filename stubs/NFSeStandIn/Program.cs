@@ -68,6 +68,13 @@ namespace NFSeStandIn
             });
         }
 
+        // The ABRASF list of messages, each with its code, message and correction.
+        public static XElement ListaMensagemRetorno(XNamespace ns, params string[][] mensagens)
+        {
+            return new XElement(ns + "ListaMensagemRetorno", mensagens.Select(m => new XElement(ns + "MensagemRetorno",
+                new XElement(ns + "Codigo", m[0]), new XElement(ns + "Mensagem", m[1]), new XElement(ns + "Correcao", m[2]))));
+        }
+
         // The Ids (or "" for the whole document) referred to by the signatures that check.
         public static HashSet<string> IdsAssinados(string xml)
         {
