@@ -53,7 +53,7 @@ namespace CalveRen.Curitiba
                 Prestador = new tcIdentificacaoPrestador
                 {
                     Cnpj = empresa.CnpjApenasNumeros,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros
+                    InscricaoMunicipal = lote.Notas[0].InscricaoMunicipalDaEmpresaApenasNumeros
                 },
                 Protocolo = lote.NumeroProtocolo
             };
@@ -75,7 +75,7 @@ namespace CalveRen.Curitiba
                 Prestador = new tcIdentificacaoPrestador
                 {
                     Cnpj = empresa.CnpjApenasNumeros,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros
+                    InscricaoMunicipal = lote.Notas[0].InscricaoMunicipalDaEmpresaApenasNumeros
                 },
                 Protocolo = lote.NumeroProtocolo
             };
@@ -114,7 +114,7 @@ namespace CalveRen.Curitiba
                 Prestador = new tcIdentificacaoPrestador
                 {
                     Cnpj = empresa.CnpjApenasNumeros,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros
+                    InscricaoMunicipal = lote.Notas[0].InscricaoMunicipalDaEmpresaApenasNumeros
                 },
                 Protocolo = lote.NumeroProtocolo
             };

@@ -121,7 +121,7 @@ namespace CalveRen.Elotech
                 {
                     CpfCnpj = new tcCpfCnpj { Item = empresa.CnpjCpf.DesformataCnpjCpf(), ItemElementName = ItemChoiceType.Cnpj },
                     Homologa = isHomologacao,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros,
+                    InscricaoMunicipal = lote.Notas[0].InscricaoMunicipalDaEmpresaApenasNumeros,
                     Senha = empresa.SenhaWebServiceNFSe
                 },
                 LoteRps = new tcLoteRps
@@ -169,7 +169,7 @@ namespace CalveRen.Elotech
                 {
                     CpfCnpj = new tcCpfCnpj { Item = empresa.CnpjCpf.DesformataCnpjCpf(), ItemElementName = ItemChoiceType.Cnpj },
                     Homologa = isHomologacao,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros,
+                    InscricaoMunicipal = lote.Notas[0].InscricaoMunicipalDaEmpresaApenasNumeros,
                     Senha = empresa.SenhaWebServiceNFSe
                 },
                 NumeroLote = lote.NumeroDoLote.ToString()
@@ -208,7 +208,7 @@ namespace CalveRen.Elotech
                 {
                     CpfCnpj = new tcCpfCnpj { Item = empresa.CnpjCpf.DesformataCnpjCpf(), ItemElementName = ItemChoiceType.Cnpj },
                     Homologa = isHomologacao,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros,
+                    InscricaoMunicipal = lote.Notas[0].InscricaoMunicipalDaEmpresaApenasNumeros,
                     Senha = empresa.SenhaWebServiceNFSe
                 },
                 NumeroLote = lote.NumeroDoLote.ToString()
@@ -274,7 +274,7 @@ namespace CalveRen.Elotech
                 {
                     CpfCnpj = new tcCpfCnpj { Item = empresa.CnpjCpf.DesformataCnpjCpf(), ItemElementName = ItemChoiceType.Cnpj },
                     Homologa = isHomologacao,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros,
+                    InscricaoMunicipal = lote.Notas[0].InscricaoMunicipalDaEmpresaApenasNumeros,
                     Senha = empresa.SenhaWebServiceNFSe
                 },
                 NumeroLote = lote.NumeroDoLote.ToString()
@@ -301,7 +301,7 @@ namespace CalveRen.Elotech
                 {
                     CpfCnpj = new tcCpfCnpj { Item = empresa.CnpjCpf.DesformataCnpjCpf(), ItemElementName = ItemChoiceType.Cnpj },
                     Homologa = isHomologacao,
-                    InscricaoMunicipal = empresa.EnderecoDaSede.InscricaoEstadualApenasNumeros,
+                    InscricaoMunicipal = nota.InscricaoMunicipalDaEmpresaApenasNumeros,
                     Senha = empresa.SenhaWebServiceNFSe
                 }, 
                 Pedido = new tcPedidoCancelamento

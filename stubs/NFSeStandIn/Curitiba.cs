@@ -12,7 +12,7 @@ namespace NFSeStandIn
     {
         private class Lote
         {
-            public string Protocolo, Cnpj, Numero;
+            public string Protocolo, Cnpj, InscricaoMunicipal, Numero;
             public DateTime Recebimento;
             public List<string[]> Erros = new List<string[]>();
         }
@@ -57,7 +57,8 @@ namespace NFSeStandIn
                 return X("Cancelamento", X("Confirmacao", X("DataHora", DateTime.Now)));
             }
 
-            var lote = lotes.FirstOrDefault(l => l.Protocolo == pedido.Valor("Protocolo") && l.Cnpj == pedido.Valor("Prestador", "Cnpj"));
+            var lote = lotes.FirstOrDefault(l => l.Protocolo == pedido.Valor("Protocolo") && l.Cnpj == pedido.Valor("Prestador", "Cnpj")
+                                                && l.InscricaoMunicipal == pedido.Valor("Prestador", "InscricaoMunicipal"));
             if (lote == null)
                 return Erros(new[] { "E86", "Número do protocolo de lote " + pedido.Valor("Protocolo") + " não encontrado.", "Informe o protocolo recebido no envio do lote." });
             if (operacao == "ConsultarSituacaoLoteRps")
@@ -75,7 +76,7 @@ namespace NFSeStandIn
             if (string.IsNullOrEmpty(loteRps.Valor("Cnpj")) || loteRps.Valor("QuantidadeRps") != rpss.Count.ToString())
                 return Erros(new[] { "E69", "Lote sem CNPJ do prestador ou com quantidade de RPS diferente da informada.", "Informe o CNPJ e a quantidade de RPS do lote." });
 
-            var lote = new Lote { Protocolo = (lotes.Count + 1).ToString("D12"), Cnpj = loteRps.Valor("Cnpj"), Numero = loteRps.Valor("NumeroLote"), Recebimento = DateTime.Now };
+            var lote = new Lote { Protocolo = (lotes.Count + 1).ToString("D12"), Cnpj = loteRps.Valor("Cnpj"), InscricaoMunicipal = loteRps.Valor("InscricaoMunicipal"), Numero = loteRps.Valor("NumeroLote"), Recebimento = DateTime.Now };
             lotes.Add(lote);
             foreach (var rps in rpss.Select(r => r.Elemento("InfRps")))
             {

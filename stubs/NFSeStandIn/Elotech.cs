@@ -13,7 +13,7 @@ namespace NFSeStandIn
     {
         private class Lote
         {
-            public string Cnpj, Numero;
+            public string Cnpj, InscricaoMunicipal, Numero;
             public List<XElement> Erros = new List<XElement>();
         }
 
@@ -46,16 +46,17 @@ namespace NFSeStandIn
                 StandIn.ListaMensagemRetorno(pedido.Name.Namespace, new[] { codigo, mensagem, correcao });
 
             var cnpj = pedido.Valor("IdentificacaoRequerente", "CpfCnpj", "Cnpj");
+            var inscricaoMunicipal = pedido.Valor("IdentificacaoRequerente", "InscricaoMunicipal");
             if (string.IsNullOrEmpty(pedido.Valor("IdentificacaoRequerente", "Senha")))
                 return new[] { X("Situacao", 1), Mensagem("E3", "Senha do requerente não informada.", "Informe a senha de acesso ao web service.") };
 
             if (operacao == "EnviarLoteRps")
             {
                 var loteRps = pedido.Elemento("LoteRps");
-                if (cnpj != loteRps.Valor("CpfCnpj", "Cnpj"))
+                if (cnpj != loteRps.Valor("CpfCnpj", "Cnpj") || inscricaoMunicipal != loteRps.Valor("InscricaoMunicipal"))
                     return Mensagem("E2", "O requerente " + cnpj + " não é o prestador do lote.", "Envie o lote com o CNPJ do prestador como requerente.");
 
-                var lote = new Lote { Cnpj = cnpj, Numero = loteRps.Valor("NumeroLote") };
+                var lote = new Lote { Cnpj = cnpj, InscricaoMunicipal = inscricaoMunicipal, Numero = loteRps.Valor("NumeroLote") };
                 lotes.Add(lote);
                 var rpss = loteRps.Elemento("ListaRps").Elements().ToList();
                 foreach (var rps in rpss.Select(r => r.Elemento("InfDeclaracaoPrestacaoServico")))
@@ -75,7 +76,7 @@ namespace NFSeStandIn
 
             if (operacao == "ConsultarLoteRps")
             {
-                var lote = lotes.LastOrDefault(l => l.Cnpj == cnpj && l.Numero == pedido.Valor("NumeroLote"));
+                var lote = lotes.LastOrDefault(l => l.Cnpj == cnpj && l.InscricaoMunicipal == inscricaoMunicipal && l.Numero == pedido.Valor("NumeroLote"));
                 if (lote == null)
                     return new[] { X("Situacao", 1), Mensagem("E92", "Lote " + pedido.Valor("NumeroLote") + " não encontrado.", "Informe o número de um lote enviado pelo requerente.") };
                 if (lote.Erros.Any())
@@ -86,7 +87,7 @@ namespace NFSeStandIn
             }
 
             var pedidoDeCancelamento = pedido.Elemento("Pedido", "InfPedidoCancelamento");
-            var cancelada = notas.FirstOrDefault(n => n.Cnpj == cnpj && n.ChaveAcesso == pedidoDeCancelamento.Valor("ChaveAcesso")
+            var cancelada = notas.FirstOrDefault(n => n.Cnpj == cnpj && n.Lote.InscricaoMunicipal == inscricaoMunicipal && n.ChaveAcesso == pedidoDeCancelamento.Valor("ChaveAcesso")
                                                       && n.Numero.ToString() == pedidoDeCancelamento.Valor("IdentificacaoNfse", "Numero"));
             if (cancelada == null)
                 return Mensagem("E79", "NFS-e " + pedidoDeCancelamento.Valor("IdentificacaoNfse", "Numero") + " não encontrada.", "Informe o número e a chave de acesso de uma NFS-e do prestador.");

@@ -58,7 +58,7 @@ namespace CalveRen.NFSe.Tests
                 {
                     Logradouro = "Rua XV de Novembro", Numero = "100", Bairro = "Centro", Cep = "80020-310",
                     CodigoIbgeDoMunicipio = "4106902", CodigoTomDoMunicipio = "7535", NomeDoMunicipio = "Curitiba",
-                    SiglaDoEstado = "PR", InscricaoEstadual = "123.456-7"
+                    SiglaDoEstado = "PR", InscricaoEstadual = "90.876.543-21"
                 }
             };
         }

@@ -46,7 +46,8 @@ namespace CalveRen.NFSe.Tests
             Assert.Equal(4, NFSeCuritibaService.ConsultaSituacaoDeLote(empresa, loteEnviado()));
             Assert.Equal(3, NFSeCuritibaService.ConsultaSituacaoDeLote(empresa, loteEnviado(nomeDoCliente: "")));
 
-            var desconhecido = new LoteDeRPSDTO { NumeroProtocolo = "999999999999" };
+            var desconhecido = Dados.Lote(empresa, 7, 21);
+            desconhecido.NumeroProtocolo = "999999999999";
             var erro = Assert.Throws<Exception>(() => NFSeCuritibaService.ConsultaSituacaoDeLote(empresa, desconhecido));
             Assert.Contains("E86", erro.Message);
         }

@@ -46,7 +46,7 @@ namespace CalveRen.NFSe.Tests
             Assert.Equal(4, NFSeElotechService.ConsultaSituacaoDeLote(empresa, loteEnviado()));
             Assert.Equal(3, NFSeElotechService.ConsultaSituacaoDeLote(empresa, loteEnviado(nomeDoCliente: "")));
 
-            var erro = Assert.Throws<Exception>(() => NFSeElotechService.ConsultaSituacaoDeLote(empresa, new LoteDeRPSDTO { NumeroDoLote = 77 }));
+            var erro = Assert.Throws<Exception>(() => NFSeElotechService.ConsultaSituacaoDeLote(empresa, Dados.Lote(empresa, 77, 51)));
             Assert.StartsWith("Erro E92: Lote 77 não encontrado.", erro.Message);
         }
 
