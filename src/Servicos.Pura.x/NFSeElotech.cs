@@ -177,7 +177,6 @@ namespace CalveRen.Elotech
 
 
             var response = service.ConsultarLoteRps(input);
-            response.Situacao = response.Situacao + 1;
 
             if (response.Item is ListaMensagemRetornoLote)
                 return 3;

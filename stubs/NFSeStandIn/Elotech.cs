@@ -1,6 +1,7 @@
 // Stand-in for the Elotech NFS-e web service used by Contenda (ABRASF 2.03, SOAP): checks
-// the requerente, keeps lotes by number and invoices by number and access key, processes
-// a lote on receipt and cancels invoices.
+// the requerente (CNPJ and municipal registration of the provider), keeps lotes by number
+// and invoices by number and access key, processes a lote on receipt (situation 3 with
+// errors, 4 with success) and cancels invoices.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,8 +81,8 @@ namespace NFSeStandIn
                 if (lote == null)
                     return new[] { X("Situacao", 1), Mensagem("E92", "Lote " + pedido.Valor("NumeroLote") + " não encontrado.", "Informe o número de um lote enviado pelo requerente.") };
                 if (lote.Erros.Any())
-                    return new[] { X("Situacao", 2), X("ListaMensagemRetornoLote", lote.Erros) };
-                return new[] { X("Situacao", 3), X("ListaNfse", notas.Where(n => n.Lote == lote).Select(n =>
+                    return new[] { X("Situacao", 3), X("ListaMensagemRetornoLote", lote.Erros) };
+                return new[] { X("Situacao", 4), X("ListaNfse", notas.Where(n => n.Lote == lote).Select(n =>
                     X("CompNfse", X("Nfse", X("InfNfse", X("Numero", n.Numero), X("ChaveAcesso", n.ChaveAcesso), X("CodigoVerificacao", n.CodigoVerificacao),
                         X("DataEmissao", n.Emissao), X("DeclaracaoPrestacaoServico", n.Declaracao.Elements())))))) };
             }

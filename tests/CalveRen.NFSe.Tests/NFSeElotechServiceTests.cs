@@ -41,7 +41,7 @@ namespace CalveRen.NFSe.Tests
         }
 
         [Fact]
-        public void ConsultaSituacaoDeLote_soma_um_a_situacao_do_servico()
+        public void ConsultaSituacaoDeLote_diz_se_o_lote_foi_processado_com_sucesso_ou_erro()
         {
             Assert.Equal(4, NFSeElotechService.ConsultaSituacaoDeLote(empresa, loteEnviado()));
             Assert.Equal(3, NFSeElotechService.ConsultaSituacaoDeLote(empresa, loteEnviado(nomeDoCliente: "")));
@@ -65,6 +65,8 @@ namespace CalveRen.NFSe.Tests
         [Fact]
         public void ConsultaErrosDeLote_da_as_mensagens_com_o_numero_do_rps()
         {
+            Assert.Null(NFSeElotechService.ConsultaErrosDeLote(empresa, loteEnviado()));
+
             var erros = NFSeElotechService.ConsultaErrosDeLote(empresa, loteEnviado(nomeDoCliente: ""));
 
             var erro = Assert.Single(erros);
