@@ -93,14 +93,15 @@ namespace CalveRen.Ipm
             if (response == null)
                 throw new Exception("Sem resposta do webservice da prefeitura!");
 
-            XmlSerializer responseSerializer = new XmlSerializer(typeof(NFSeIpmRetornoNFSe.retorno));
+            XmlSerializer responseSerializer = new XmlSerializer(typeof(NFSeIpmRetornoCancelamento.retorno));
             StringReader stringReader = new StringReader(response);
-            var responseXml = (NFSeIpmRetornoNFSe.retorno)responseSerializer.Deserialize(stringReader);
+            var responseXml = (NFSeIpmRetornoCancelamento.retorno)responseSerializer.Deserialize(stringReader);
+            var mensagem = responseXml.documentos?.FirstOrDefault()?.mensagem;
 
-            if (responseXml.mensagem != null && responseXml.mensagem.Any() && responseXml.mensagem.First() != "00001 - Sucesso")
+            if (mensagem != null && mensagem.Any() && mensagem.First() != "00001 - Sucesso")
             {
                 var sb = new StringBuilder();
-                foreach (var msg in responseXml.mensagem)
+                foreach (var msg in mensagem)
                     sb.AppendLine(msg);
                 throw new Exception(sb.ToString());
             }

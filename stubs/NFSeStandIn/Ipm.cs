@@ -1,6 +1,7 @@
 // Stand-in for the IPM NFS-e web service: a multipart POST (?eletron=1) with login,
 // senha, cidade and the XML file f1. It issues and cancels invoices kept in memory
-// per provider CNPJ and answers the "retorno" document of the service.
+// per provider CNPJ and answers the "retorno" document of the service, whose messages
+// on a cancellation come inside the entry of the cancelled document.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,8 +36,13 @@ namespace NFSeStandIn
                 using (var stream = arquivo.OpenReadStream())
                     nfse = XDocument.Load(stream).Root;
 
+                XElement retorno;
                 lock (notasPorPrestador)
-                    return Results.Content(Responde(request, form["login"], form["senha"], nfse).ToString(), "text/xml");
+                    retorno = Responde(request, form["login"], form["senha"], nfse);
+                if (nfse.Element("rps") == null)
+                    retorno = new XElement("retorno", new XElement("documentos", new XElement("nfse",
+                        new XElement("dados", new XElement("numero", (string)nfse.Element("nf")?.Element("numero")), new XElement("serie", "1")), retorno.Element("mensagem"))));
+                return Results.Content(retorno.ToString(), "text/xml");
             });
         }
 
@@ -72,7 +78,7 @@ namespace NFSeStandIn
                 return Retorno("00202 - NFS-e " + nota.Numero + " já está cancelada");
 
             nota.Cancelada = true;
-            return Sucesso(request, cnpj, nota);
+            return Retorno("00001 - Sucesso");
         }
 
         private static XElement Sucesso(HttpRequest request, string cnpj, Nota nota)
