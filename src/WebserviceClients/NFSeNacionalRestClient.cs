@@ -154,9 +154,9 @@ namespace CalveRen.Nacional.Service
                 client.CancelPendingRequests();
                 var response = await client.GetAsync(uri);
                 apiResponse = new ApiResponseDTO() { IsSucesso = response.IsSuccessStatusCode, Mensagem = response.ReasonPhrase};
-                if (response.Content.Headers.ContentType.MediaType == MimeTypeVO.json.Tipo)
+                if (response.Content.Headers.ContentType?.MediaType == MimeTypeVO.json.Tipo)
                     apiResponse.Dados = await response.Content.ReadAsStringAsync();
-                else if (response.Content.Headers.ContentType.MediaType == MimeTypeVO.pdf.Tipo)
+                else if (response.Content.Headers.ContentType?.MediaType == MimeTypeVO.pdf.Tipo)
                 {
                     System.IO.Stream stream = await response.Content.ReadAsStreamAsync();
                     apiResponse.DadosAsStream = new System.IO.MemoryStream();

@@ -1,4 +1,4 @@
-// Stand-in for the national NFS-e: SEFIN Nacional (/sefin/: POST nfse, GET nfse/{chave},
+// Stand-in for the national NFS-e: SEFIN Nacional (/sefin/: POST nfse, GET nfse/{chave} of 50 characters,
 // POST nfse/{chave}/eventos) and the Emissor Nacional (/EmissorNacional/: the login with
 // the certificate and the DANFSe download). It unzips and checks the signed documents,
 // issues the next number with a 50-digit access key built from the DPS, keeps the NFS-e
@@ -36,7 +36,7 @@ namespace NFSeStandIn
                 lock (notas)
                     return Emite(xml);
             });
-            app.MapGet("/sefin/nfse/{chave}", (string chave) =>
+            app.MapGet("/sefin/nfse/{chave:length(50)}", (string chave) =>
             {
                 lock (notas)
                     return notas.TryGetValue(chave, out var nota)

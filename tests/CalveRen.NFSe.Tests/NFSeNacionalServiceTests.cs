@@ -56,6 +56,8 @@ namespace CalveRen.NFSe.Tests
             Assert.Contains($"Id=\"{nota.CodigoDeVerificacao}\"", xml);
             var erro = Assert.Throws<Exception>(() => NFSeNacionalService.ConsultaXml(empresa, "4106902" + new string('0', 43)));
             Assert.Equal("E2220 - NFS-e não encontrada.", erro.Message);
+            erro = Assert.Throws<Exception>(() => NFSeNacionalService.ConsultaXml(empresa, "4106902"));
+            Assert.Equal("Not Found", erro.Message);
         }
 
         [Fact]
