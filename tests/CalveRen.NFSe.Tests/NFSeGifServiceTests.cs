@@ -6,6 +6,7 @@ using CalveRen.Gif;
 using DataTransfer.DTO;
 using Facilities.Caches;
 using Facilities.Caches.Cache;
+using WebserviceClients.NFSeCampoBom;
 using Xunit;
 
 namespace CalveRen.NFSe.Tests
@@ -114,6 +115,7 @@ namespace CalveRen.NFSe.Tests
         public void ObtemNotaEmPdf_da_o_pdf_da_nota_com_os_reembolsos()
         {
             var enviado = lote(69);
+            enviado.Notas[0].Reembolsos[0].DataDeCompetenciaDoDocumento = null;
             NFSeGifService.EnviaLote(empresa, "43", enviado);
 
             var pdf = textoDoPdf(enviado.Notas[0]);
@@ -132,6 +134,8 @@ namespace CalveRen.NFSe.Tests
             CacheLocal.SituacoesTributarias.Add(new SituacaoTributariaIbsCbsDTO { Id = 7, Cst = "200" });
             CacheLocal.ClassesTributarias.Add(new ClasseTributariaIbsCbsDTO { Id = 9, Codigo = "200052" });
             var enviado = lote(71);
+            var semIbsCbs = lote(72);
+            semIbsCbs.Notas[0].Reembolsos[0].Fornecedor = null;
             enviado.Notas[0].IbsCbsIs = new IbsCbsIsDTO
             {
                 IbsCbs = new IbsCbsDTO
@@ -150,6 +154,7 @@ namespace CalveRen.NFSe.Tests
             try
             {
                 NFSeGifService.EnviaLote(empresa, "43", enviado);
+                NFSeGifService.EnviaLote(empresa, "43", semIbsCbs);
             }
             finally
             {
@@ -159,6 +164,17 @@ namespace CalveRen.NFSe.Tests
             var pdf = textoDoPdf(enviado.Notas[0]);
             Assert.Contains("(IBS/CBS: CST 000 cClassTrib 000001 regular 200/200052)", pdf);
             Assert.DoesNotContain("Reembolso", pdf);
+            Assert.Contains("(NFS-e 72 serie A1 - Nota Nacional ", textoDoPdf(semIbsCbs.Notas[0]));
+        }
+
+        [Fact]
+        public void Deserialize_le_a_resposta_sem_envelope()
+        {
+            var serializer = new NFSeGifSerializer();
+
+            var resposta = serializer.Deserialize<resCancelaNFSe>(serializer.Serialize(new resCancelaNFSe { sit = "200", mot = "NFS-e não encontrada." }));
+
+            Assert.Equal("NFS-e não encontrada.", resposta.mot);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace CalveRen.Gif
 
             string ns = defaultNamespace;
 
-            var root = doc.Root.Descendants().FirstOrDefault(d => d.Name.LocalName.Equals(typeof(T).Name));
+            var root = doc.Root.DescendantsAndSelf().FirstOrDefault(d => d.Name.LocalName.Equals(typeof(T).Name));
             
             doc.Root.Descendants().FirstOrDefault(d => d.Name.LocalName.Equals("Signature"))?.Remove();
 

@@ -253,7 +253,7 @@ namespace CalveRen.Gif
                         cMunDocFiscal = reembolso.OutroDocFiscal?.CMunDocFiscal,
                         chaveDFe = reembolso.DFeNacional?.ChaveDFe,
                         codigoReembolso = reembolso.TipoDeReembolso.ToString(),
-                        dCompetencia = (DateTime)(reembolso.DataDeCompetenciaDoDocumento != null ? reembolso.DataDeCompetenciaDoDocumento : nota.DataDeReferencia),
+                        dCompetencia = (DateTime)(reembolso.DataDeCompetenciaDoDocumento != null ? reembolso.DataDeCompetenciaDoDocumento : nota.DataDeReferencia ?? nota.DataDeEmissao),
                         dEmissao = (DateTime)(reembolso.DataDeEmissaoDoDocumento != null ? reembolso.DataDeEmissaoDoDocumento : nota.DataDeEmissao),
                         dCompetenciaSpecified = true,
                         dEmissaoSpecified = true,
@@ -291,7 +291,7 @@ namespace CalveRen.Gif
                         {
                             Item = new TCEnderNac
                             {
-                                CEP = nota.CepDoCliente,
+                                CEP = string.IsNullOrWhiteSpace(nota.CepDoCliente) ? "00000000" : nota.CepDoCliente.RemoveNonNumericChars(),
                                 cMun = nota.CodigoDoIbgeDoMunicipioDoCliente
                             },
                             xLgr = nota.EnderecoDoCliente,
@@ -333,6 +333,7 @@ namespace CalveRen.Gif
 
                 if (nota.Reembolsos.Any())
                 {
+                    nfse.infNFSe.det[0].IBSCBS.valores ??= new TCRTCInfoValoresIBSCBS();
                     nfse.infNFSe.det[0].IBSCBS.valores.gReeRepRes = new TCRTCListaDoc[nota.Reembolsos.Count];
 
                     for (var k = 0; k < nota.Reembolsos.Count; k++)
@@ -342,14 +343,14 @@ namespace CalveRen.Gif
                         nfse.infNFSe.det[0].IBSCBS.valores.gReeRepRes[k] = new TCRTCListaDoc
                         {
                             Item = MapeiaTipoDeDocumentoReembolso(reembolso),
-                            fornec = new TCRTCListaDocFornec
+                            fornec = reembolso.Fornecedor != null ? new TCRTCListaDocFornec
                             {
                                 Item = reembolso.Fornecedor.Cnpj ?? reembolso.Fornecedor.Cpf,
                                 ItemElementName = reembolso.Fornecedor.Cnpj != null
                                     ? ItemChoiceType3.CNPJ
                                     : ItemChoiceType3.CPF,
                                 xNome = reembolso.Fornecedor.Nome
-                            },
+                            } : null,
                             dtEmiDoc = String.Format("{0:yyyy-MM-dd}", reembolso.DataDeEmissaoDoDocumento),
                             dtCompDoc = String.Format("{0:yyyy-MM-dd}", reembolso.DataDeCompetenciaDoDocumento),
                             tpReeRepRes = MapeiaTipoDeReembolso(reembolso.TipoDeReembolso),
