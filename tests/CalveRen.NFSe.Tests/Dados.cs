@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using DataTransfer.DTO;
 using Presentation.Infra.Context;
+using Xunit;
 
 namespace CalveRen.NFSe.Tests
 {
@@ -99,6 +101,12 @@ namespace CalveRen.NFSe.Tests
             };
         }
 
+        // The assemblies generated so far: XmlSerializer makes one for each serializer that it builds anew.
+        public static int AssembliesGeradas()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic);
+        }
+
         public static LoteDeRPSDTO Lote(EmpresaDTO empresa, int numeroDoLote, params int[] rpss)
         {
             var lote = new LoteDeRPSDTO { NumeroDoLote = numeroDoLote };
@@ -106,5 +114,11 @@ namespace CalveRen.NFSe.Tests
                 lote.Notas.Add(Nota(empresa, rps));
             return lote;
         }
+    }
+
+    // The tests that count generated assemblies run alone.
+    [CollectionDefinition("Sem paralelismo", DisableParallelization = true)]
+    public class SemParalelismo
+    {
     }
 }

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace CalveRen.NFSe.Tests
 {
+    [Collection("Sem paralelismo")]
     public class NFSeBethaSistemasServiceTests
     {
         private readonly EmpresaDTO empresa = Dados.Empresa("");
@@ -23,6 +24,9 @@ namespace CalveRen.NFSe.Tests
             Assert.Equal(new int?[] { 1, 2 }, lote.Notas.Select(n => n.NumeroDaNota));
             Assert.All(lote.Notas, n => Assert.EndsWith($"numero={n.NumeroDaNota}&codigo={n.CodigoDeVerificacao}", n.LinkNFSe));
             Assert.Equal(DateTime.Today, lote.Notas[1].DataDeEmissao.Date);
+            var geradas = Dados.AssembliesGeradas();
+            NFSeBethaSistemasService.EnviaLoteSincrono(empresa, Dados.Lote(empresa, 6, 33, 34));
+            Assert.Equal(geradas, Dados.AssembliesGeradas());
         }
 
         [Fact]

@@ -11,6 +11,7 @@ using Xunit;
 
 namespace CalveRen.NFSe.Tests
 {
+    [Collection("Sem paralelismo")]
     public class NFSeGifServiceTests
     {
         private readonly EmpresaDTO empresa = Dados.Empresa("");
@@ -77,6 +78,9 @@ namespace CalveRen.NFSe.Tests
 
             var resultado = NFSeGifService.ConsultaSituacaoDeLote(empresa, enviado);
             NFSeGifService.AtualizaNotasFiscaisDeLote(empresa, enviado, resultado);
+            var geradas = Dados.AssembliesGeradas();
+            NFSeGifService.ConsultaSituacaoDeLote(empresa, enviado);
+            Assert.Equal(geradas, Dados.AssembliesGeradas());
 
             Assert.Equal(enviado.Notas.Select(n => n.ChaveDeAcesso), resultado.NFSe.Select(n => n.chvAcessoNFSe));
             Assert.All(resultado.NFSe, n => Assert.Null(n.sit));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -11,6 +12,7 @@ namespace CalveRen.Gif
     public class NFSeGifSerializer
     {
         private const string defaultNamespace = "http://ws.pc.gif.com.br/";
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> serializers = new ConcurrentDictionary<Type, XmlSerializer>();
 
         public string Serialize<T>(T value)
         {
@@ -72,7 +74,7 @@ namespace CalveRen.Gif
                 IsNullable = true
             };
 
-            var serializer = new XmlSerializer(typeof(T), root_attribute);
+            var serializer = serializers.GetOrAdd(typeof(T), t => new XmlSerializer(t, root_attribute));
             var xmlreader = root.CreateReader();
             T returned = (T)serializer.Deserialize(xmlreader);
             return returned;

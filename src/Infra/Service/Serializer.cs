@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -7,9 +9,11 @@ namespace Infra.Service
 {
     public class Serializer
     {
+        private static readonly ConcurrentDictionary<(Type, string, string), XmlSerializer> serializers = new ConcurrentDictionary<(Type, string, string), XmlSerializer>();
+
         public string ToXmlString<T>(T value, XmlRootAttribute root = null)
         {
-            var serializer = root == null ? new XmlSerializer(typeof(T)) : new XmlSerializer(typeof(T), root);
+            var serializer = root == null ? new XmlSerializer(typeof(T)) : serializers.GetOrAdd((typeof(T), root.Namespace, root.ElementName), _ => new XmlSerializer(typeof(T), root));
             var stream = new StringWriter();
             using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { OmitXmlDeclaration = true }))
                 serializer.Serialize(writer, value);
