@@ -61,7 +61,7 @@ namespace CalveRen.Sonner
                             DescontoCondicionado = nota.ValorDescontoCondicionado, DescontoCondicionadoSpecified = nota.ValorDescontoCondicionado > 0,
                         },
                         IssRetido = (sbyte)((impostoDeServicoDaEmpresa?.ValorRetido ?? 0) > 0 ? tcSimNao.Sim : tcSimNao.Nao),
-                        ResponsavelRetencao = (sbyte)((impostoDeServicoDaEmpresa?.ValorRetido ?? 0) > 0 ? tcResponsavelRetencao.Prestador : tcResponsavelRetencao.Tomador),
+                        ResponsavelRetencao = (sbyte)((impostoDeServicoDaEmpresa?.ValorRetido ?? 0) > 0 ? tcResponsavelRetencao.Tomador : tcResponsavelRetencao.Prestador),
                         ResponsavelRetencaoSpecified = (impostoDeServicoDaEmpresa?.ValorRetido ?? 0) > 0, 
                         Discriminacao = nota.DiscriminacaoDosServicos+nota.TextoCargaTributaria,
                         CodigoMunicipio = nota.CodigoDoIbgeDoMunicipioDePrestacao.ToInt(),
