@@ -230,9 +230,9 @@ namespace CalveRen.Gif
             };
 
 
-            var ativaCampoBom = ParametroDeSistemaCache.ValorDeParametroAsBool("IBS_CBS_HABILITADO_NFSE");
+            var ibsCbsHabilitado = ParametroDeSistemaCache.ValorDeParametroAsBool("IBS_CBS_HABILITADO_NFSE");
             
-            if (!nota.Reembolsos.Any() || ativaCampoBom )
+            if (!nota.Reembolsos.Any() || ibsCbsHabilitado )
                 nfse.infNFSe.reembolso = null;
             else
             {
@@ -268,7 +268,7 @@ namespace CalveRen.Gif
                 }
             }
 
-            if (ativaCampoBom)
+            if (ibsCbsHabilitado)
             {
                 var ibsCbsNota = nota.IbsCbsIs?.IbsCbs;
 

@@ -47,12 +47,12 @@ namespace CalveRen.Gif
             var writer = XmlWriter.Create(stream, settings);
             serializer.Serialize(writer, value, ns);
 
-            var XML = stream.ToString();
+            var xml = stream.ToString();
 
             if (!isIncluirNamespace)
-                XML = XML.Replace(@" xmlns=""http://ws.pc.gif.com.br/""", "");
+                xml = xml.Replace(@" xmlns=""http://ws.pc.gif.com.br/""", "");
 
-            return XML;
+            return xml;
         }
 
         public T Deserialize<T>(string value)
@@ -67,14 +67,14 @@ namespace CalveRen.Gif
             
             doc.Root.Descendants().FirstOrDefault(d => d.Name.LocalName.Equals("Signature"))?.Remove();
 
-            XmlRootAttribute root_attribute = new XmlRootAttribute
+            XmlRootAttribute rootAttribute = new XmlRootAttribute
             {
                 ElementName = typeof(T).Name,
                 Namespace = ns,
                 IsNullable = true
             };
 
-            var serializer = serializers.GetOrAdd(typeof(T), t => new XmlSerializer(t, root_attribute));
+            var serializer = serializers.GetOrAdd(typeof(T), t => new XmlSerializer(t, rootAttribute));
             var xmlreader = root.CreateReader();
             T returned = (T)serializer.Deserialize(xmlreader);
             return returned;

@@ -15,8 +15,8 @@ namespace CalveRen.Gif
 
         public static void EnviaLote(EmpresaDTO empresa, string codigoIbgeEstadoEmitente, LoteDeRPSDTO lote)
         {
-            var certificando = new Infra.Security.CertificadoDigitalService();
-            var cert = certificando.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
+            var certificadoService = new Infra.Security.CertificadoDigitalService();
+            var cert = certificadoService.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
 
             var envioDeLote = new envioLote();
             envioDeLote.CNPJ = lote.Notas[0].CnpjDaEmpresa.DesformataCnpjCpf();
@@ -49,8 +49,8 @@ namespace CalveRen.Gif
 
         public static resultadoLote ConsultaSituacaoDeLote(EmpresaDTO empresa, LoteDeRPSDTO lote)
         {
-            var certificando = new Infra.Security.CertificadoDigitalService();
-            var cert = certificando.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
+            var certificadoService = new Infra.Security.CertificadoDigitalService();
+            var cert = certificadoService.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
 
             var pedido = new pedidoStatusLote();
             pedido.CNPJ = empresa.CnpjCpf.DesformataCnpjCpf();
@@ -85,8 +85,8 @@ namespace CalveRen.Gif
 
         public static List<MensagemDeRetornoNfeDTO> ConsultaErrosDeLote(EmpresaDTO empresa, LoteDeRPSDTO lote)
         {
-            var certificando = new Infra.Security.CertificadoDigitalService();
-            var cert = certificando.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
+            var certificadoService = new Infra.Security.CertificadoDigitalService();
+            var cert = certificadoService.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
 
             var pedido = new pedidoStatusLote();
             pedido.CNPJ = empresa.CnpjCpf.DesformataCnpjCpf();
@@ -123,8 +123,8 @@ namespace CalveRen.Gif
 
         public static void CancelaNota(EmpresaDTO empresa, NotaFiscalDeServicosDTO nota)
         {
-            var certificando = new Infra.Security.CertificadoDigitalService();
-            var cert = certificando.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
+            var certificadoService = new Infra.Security.CertificadoDigitalService();
+            var cert = certificadoService.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
 
             var pedido = new pedCancelaNFSe();
             pedido.CNPJ = empresa.CnpjCpf.DesformataCnpjCpf();
@@ -145,8 +145,8 @@ namespace CalveRen.Gif
 
         public static string ObtemNotaEmPdf(EmpresaDTO empresa, int numeroDaNota, string serie)
         {
-            var certificando = new Infra.Security.CertificadoDigitalService();
-            var cert = certificando.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
+            var certificadoService = new Infra.Security.CertificadoDigitalService();
+            var cert = certificadoService.RecuperaCertificado(empresa.NumeroCertificadoNFSe);
 
             var pedido = new pedidoNFSePDF();
             pedido.CNPJ = empresa.CnpjCpf.DesformataCnpjCpf();

@@ -10,7 +10,7 @@ namespace CalveRen.Ipm
     {
         public NFSeIpmEnvio.nfse BuildNFSe(EmpresaDTO empresa, NotaFiscalDeServicosDTO nota)
         {
-            var aliquotaISS = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "ISS");
+            var iss = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "ISS");
             var pis = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "PIS");
             var cofins = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "COFINS");
             var irpj = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "IRPJ");
@@ -69,14 +69,14 @@ namespace CalveRen.Ipm
             var itens = new List<NFSeIpmEnvio.lista>();
             var item = new NFSeIpmEnvio.lista
             {
-                aliquota_item_lista_servico = (aliquotaISS?.Aliquota ?? 0).ToString("0.00"),
+                aliquota_item_lista_servico = (iss?.Aliquota ?? 0).ToString("0.00"),
                 codigo_item_lista_servico = nota.CodigoDoServicoISS.RemoveNonNumericChars().ToInt(),
                 codigo_local_prestacao_servico = nota.CodigoTomDoMunicipioDePrestacao.ToInt(),
                 descritivo = nota.DiscriminacaoDosServicos,
                 situacao_tributaria = nota.NaturezaTributacaoMunicipal ?? 0,
                 tributa_municipio_prestador = (nota.CodigoDoIbgeDoMunicipioDePrestacao == empresa.EnderecoDaSede.CodigoIbgeDoMunicipio ? "1" : "0"),
                 valor_deducao = (nota.ValorDescontoIncondicionado + nota.ValorDeducoes).ToString("0.00"),
-                valor_issrf = (aliquotaISS?.ValorRetido ?? 0).ToString("0.00"),
+                valor_issrf = (iss?.ValorRetido ?? 0).ToString("0.00"),
                 valor_tributavel = (nota.ValorTotalDosServicos - nota.ValorDescontoIncondicionado - nota.ValorDeducoes).ToString("0.00")
             };
             itens.Add(item);

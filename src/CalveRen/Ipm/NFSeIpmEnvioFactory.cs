@@ -14,7 +14,7 @@ namespace CalveRen.Ipm
             var impostoDeRetencaoPisDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "PIS");
             var impostoDeRetencaoCofinsDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "COFINS");
             var impostoDeRetencaoIrpjDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "IRPJ");
-            var impostoDeRetencaoCsllHDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "CSLL");
+            var impostoDeRetencaoCsllDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "CSLL");
             var impostoDeRetencaoInssDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "INSS");
 
             var nfse = new nfse
@@ -31,7 +31,7 @@ namespace CalveRen.Ipm
                 {
                     data_fato_gerador = nota.DataDeEmissao.ToString("dd/MM/yyyy"),
                     valor_cofins = (impostoDeRetencaoCofinsDaEmpresa?.ValorRetido ?? 0).ToString("0.00"),
-                    valor_contribuicao_social = (impostoDeRetencaoCsllHDaEmpresa?.ValorRetido ?? 0).ToString("0.00"),
+                    valor_contribuicao_social = (impostoDeRetencaoCsllDaEmpresa?.ValorRetido ?? 0).ToString("0.00"),
                     valor_inss = (impostoDeRetencaoInssDaEmpresa?.ValorRetido ?? 0).ToString("0.00"),
                     valor_ir = (impostoDeRetencaoIrpjDaEmpresa?.ValorRetido ?? 0).ToString("0.00"),
                     valor_pis = (impostoDeRetencaoPisDaEmpresa?.ValorRetido ?? 0).ToString("0.00"),

@@ -17,7 +17,7 @@ namespace CalveRen.Sonner
             var impostoDeRetencaoPisDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "PIS");
             var impostoDeRetencaoCofinsDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "COFINS");
             var impostoDeRetencaoIrpjDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "IRPJ");
-            var impostoDeRetencaoCsllHDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "CSLL");
+            var impostoDeRetencaoCsllDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "CSLL");
             var impostoDeRetencaoInssDaEmpresa = nota.Impostos.FirstOrDefault(i => i.NomeDoImposto == "INSS");
             var impostosNaoTratados = nota.Impostos.Where(i => !NomeDeImposto.Nomes.Contains(i.NomeDoImposto));
             var declaracaoServico = new tcDeclaracaoPrestacaoServico
@@ -52,8 +52,8 @@ namespace CalveRen.Sonner
                             ValorInssSpecified = (impostoDeRetencaoInssDaEmpresa?.ValorRetido ?? 0) > 0,
                             ValorIr = (impostoDeRetencaoIrpjDaEmpresa?.ValorRetido ?? 0),
                             ValorIrSpecified = (impostoDeRetencaoIrpjDaEmpresa?.ValorRetido ?? 0) > 0,
-                            ValorCsll = (impostoDeRetencaoCsllHDaEmpresa?.ValorRetido ?? 0),
-                            ValorCsllSpecified = (impostoDeRetencaoCsllHDaEmpresa?.ValorRetido ?? 0) > 0,
+                            ValorCsll = (impostoDeRetencaoCsllDaEmpresa?.ValorRetido ?? 0),
+                            ValorCsllSpecified = (impostoDeRetencaoCsllDaEmpresa?.ValorRetido ?? 0) > 0,
                             OutrasRetencoes = impostosNaoTratados.Sum(i => i.ValorRetido),
                             ValorIss = (impostoDeServicoDaEmpresa?.ValorDevido ?? 0),
                             Aliquota = impostoDeServicoDaEmpresa == null ? 0 : impostoDeServicoDaEmpresa.Aliquota, AliquotaSpecified = impostoDeServicoDaEmpresa != null,

@@ -57,17 +57,17 @@ namespace CalveRen.Nacional.Service
                 throw new Exception(json.erros?.Select(e => e.Codigo + " - " + e.Descricao + ": " + e.Complemento)?.ToSeparatedString("\n"));
             }
 
-            var rejSefinNacional = JsonConvert.DeserializeObject<Autorizacao>(response.Dados);
-            var decompressed = compressor.Decompress(rejSefinNacional.nfseXmlGZipB64);
+            var autorizacao = JsonConvert.DeserializeObject<Autorizacao>(response.Dados);
+            var decompressed = compressor.Decompress(autorizacao.nfseXmlGZipB64);
             var notaAutorizada = serializer.FromXmlString<TCNFSe>(decompressed);
 
             if (notaAutorizada == null)
                 throw new Exception("Falha ao receber a autorização!");
 
             dpsDTO.NumeroDaNota = notaAutorizada.infNFSe.nNFSe.ToInt();
-            dpsDTO.DataDeEmissao = rejSefinNacional.dataHoraProcessamento.Date;
+            dpsDTO.DataDeEmissao = autorizacao.dataHoraProcessamento.Date;
             dpsDTO.CodigoDeVerificacao = notaAutorizada.infNFSe.DPS.infDPS.Id;
-            dpsDTO.ChaveDeAcesso = rejSefinNacional.chaveAcesso;
+            dpsDTO.ChaveDeAcesso = autorizacao.chaveAcesso;
         }
 
         public static string ConsultaDanfe(EmpresaDTO empresa, string chaveDeAcesso)
