@@ -1,3 +1,4 @@
+using Constants.VO;
 using DataTransfer.DTO;
 using Infra.Security;
 using Infra.Service;
@@ -94,7 +95,7 @@ namespace CalveRen.BethaSistemas
 
                     break;
                 case nfse.ListaMensagemRetorno msgs:
-                    lote.Situacao = 3;
+                    lote.Situacao = SituacaoLoteDeRPSVO.Erro;
 
                     var mensagens = new StringBuilder();
 
@@ -107,7 +108,7 @@ namespace CalveRen.BethaSistemas
 
                     throw new Exception(mensagens.ToString());
                 case nfse.ListaMensagemRetornoLote msgsLote:
-                    lote.Situacao = 3;
+                    lote.Situacao = SituacaoLoteDeRPSVO.Erro;
 
                     var mensagensLote = new StringBuilder();
 

@@ -1,3 +1,4 @@
+using Constants.VO;
 using DataTransfer.DTO;
 using Infra.Security;
 using System;
@@ -41,7 +42,7 @@ namespace CalveRen.Curitiba
 
             lote.NumeroProtocolo = resposta.Protocolo;
             lote.DataRecebimento = resposta.DataRecebimento;
-            lote.Situacao = 2;
+            lote.Situacao = SituacaoLoteDeRPSVO.Armazenado;
         }
 
         public static int ConsultaSituacaoDeLote(EmpresaDTO empresa, LoteDeRPSDTO lote)

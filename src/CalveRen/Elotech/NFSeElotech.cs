@@ -10,6 +10,7 @@ using WebserviceClients.NFSeContenda;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using Constants;
+using Constants.VO;
 
 namespace CalveRen.Elotech
 {
@@ -155,7 +156,7 @@ namespace CalveRen.Elotech
 
             lote.DataRecebimento = response.Items.Length > 1 ? (DateTime?)response.Items[1] : null;
             lote.NumeroProtocolo = response.Items.Length > 2 ? (string)response.Items[2] : null;
-            lote.Situacao = 2;
+            lote.Situacao = SituacaoLoteDeRPSVO.Armazenado;
         }
 
         public static int ConsultaSituacaoDeLote(EmpresaDTO empresa, LoteDeRPSDTO lote)
@@ -179,7 +180,7 @@ namespace CalveRen.Elotech
             var response = service.ConsultarLoteRps(input);
 
             if (response.Item is ListaMensagemRetornoLote)
-                return 3;
+                return SituacaoLoteDeRPSVO.Erro;
 
             if (response.Item is ListaMensagemRetorno msgRetorno)
             {

@@ -1,3 +1,4 @@
+using Constants.VO;
 using DataTransfer.DTO;
 using Infra.Security;
 using System.Collections.Generic;
@@ -44,7 +45,7 @@ namespace CalveRen.Gif
             if (resposta.confirmaLote.sit == "200") throw new System.Exception(resposta.confirmaLote.mot);
             lote.NumeroProtocolo = resposta.confirmaLote.cLote;
             lote.DataRecebimento = resposta.confirmaLote.dhRecbto.ToDateTime("yyyy-MM-dd HH:mm:ss")?.AddHours(-1);
-            lote.Situacao = 2;
+            lote.Situacao = SituacaoLoteDeRPSVO.Armazenado;
         }
 
         public static resultadoLote ConsultaSituacaoDeLote(EmpresaDTO empresa, LoteDeRPSDTO lote)
