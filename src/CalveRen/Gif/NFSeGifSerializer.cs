@@ -61,8 +61,6 @@ namespace CalveRen.Gif
             value = value.Replace("&lt;", "<").Replace("&gt;", ">");
             var doc = XDocument.Parse(value);
 
-            string ns = defaultNamespace;
-
             var root = doc.Root.DescendantsAndSelf().FirstOrDefault(d => d.Name.LocalName.Equals(typeof(T).Name));
             
             doc.Root.Descendants().FirstOrDefault(d => d.Name.LocalName.Equals("Signature"))?.Remove();
@@ -70,14 +68,13 @@ namespace CalveRen.Gif
             XmlRootAttribute rootAttribute = new XmlRootAttribute
             {
                 ElementName = typeof(T).Name,
-                Namespace = ns,
+                Namespace = defaultNamespace,
                 IsNullable = true
             };
 
             var serializer = serializers.GetOrAdd(typeof(T), t => new XmlSerializer(t, rootAttribute));
             var xmlreader = root.CreateReader();
-            T returned = (T)serializer.Deserialize(xmlreader);
-            return returned;
+            return (T)serializer.Deserialize(xmlreader);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace CalveRen.Sonner
                                 nota.NaturezaTributacaoMunicipal.GetValueOrDefault())
                             ? nota.CodigoDoIbgeDoMunicipioDePrestacao.ToInt()
                             : 0),
-                        MunicipioIncidenciaSpecified = true == (new[]
+                        MunicipioIncidenciaSpecified = (new[]
                             {NaturezaTributacaoMunicipalVO.ElotechExigivel.Codigo,
                             NaturezaTributacaoMunicipalVO.ElotechSuspensaDecisaoJudicial.Codigo,
                             NaturezaTributacaoMunicipalVO.ElotechSuspensaProcessoAdm.Codigo }.Contains(

@@ -108,8 +108,7 @@ namespace CalveRen.Nacional.Service
                 if (response.Content.Headers.ContentType?.MediaType != "application/pdf")
                     throw new Exception("O conteúdo não é pdf!");
 
-                var bytes = await response.Content.ReadAsByteArrayAsync();
-                downloadedBytes = bytes;
+                downloadedBytes = await response.Content.ReadAsByteArrayAsync();
             }));
 
             var path = Path.GetTempPath();
