@@ -39,7 +39,7 @@ namespace CalveRen.BethaSistemas
 
             var assinadorXML = new AssinadorDeXml();
 
-            // Passo 1 - Assinar as notas no lote
+            // Assinar as notas no lote
             foreach (var nota in lote.Notas)
             {
                 var rps = new DeclaracaoPrestacaoServicoBuilder().BuildRps(empresa, nota, "4100400");
